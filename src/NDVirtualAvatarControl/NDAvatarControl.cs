@@ -37,15 +37,14 @@ namespace NDVirtualAvatarControl
         }
         public void Initialize(Action<Boolean> finish)
         {
-            String nDAvatarExePath = Path.Combine(Application.dataPath, "../Plugins/NDAvatar/Project.exe");
-            // The helper is started on every call, even when already initialized.
-            Process AxisAvatarProject = new Process();
-            AxisAvatarProject.StartInfo.FileName = nDAvatarExePath;
-            AxisAvatarProject.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
-            AxisAvatarProject.Start();
-
             if (!_isInit)
             {
+                String nDAvatarExePath = Path.Combine(Application.dataPath, "../Plugins/NDAvatar/Project.exe");
+                Process AxisAvatarProject = new Process();
+                AxisAvatarProject.StartInfo.FileName = nDAvatarExePath;
+                AxisAvatarProject.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
+                AxisAvatarProject.Start();
+
                 Debug.LogError("内存写入初始化");
 
                 // Starts as a client (false), reading data the helper process publishes under the
@@ -58,6 +57,7 @@ namespace NDVirtualAvatarControl
                 _isInit = true;
                 _enable = false;
             }
+            finish(_isInit);
         }
         public String UpdateData()
         {
@@ -102,14 +102,10 @@ namespace NDVirtualAvatarControl
         private String GetStringFromBytes(Byte[] btInput, Int32 nSize, Boolean bUseUTF8 = false)
         {
             Int32 nTrueLen = 0;
-            // Counts non-zero bytes rather than finding the first zero, so zero padding anywhere
-            // is dropped from the length; bytes after an inner zero shift into the count.
-            for (Int32 i = 0; i < nSize; ++i)
+            // Counts the bytes before the first zero, so the zero padding is dropped.
+            while (nTrueLen < nSize && btInput[nTrueLen] != 0)
             {
-                if (btInput[i] != 0)
-                {
-                    ++nTrueLen;
-                }
+                ++nTrueLen;
             }
             // Placeholder returned only if no encoding is available; with UTF8 or Default it is
             // always replaced.
