@@ -1,5 +1,4 @@
 using AvatarControl;
-using NDVirtualAvatarControl;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
@@ -26,19 +25,26 @@ namespace NDVirtualAvatarControl.Tests
         private static Boolean WaitFor(Func<Boolean> condition)
         {
             Stopwatch watch = Stopwatch.StartNew();
-            while (!condition() && watch.ElapsedMilliseconds < 5000)
+            while (watch.ElapsedMilliseconds < 5000)
             {
+                if (condition())
+                {
+                    return true;
+                }
                 Thread.Sleep(20);
             }
-            return condition();
+            return false;
         }
 
-        private void Start(params String[] frames)
+        // Writes the helper's frames file and initializes the control; returns what finish reported.
+        private Boolean? Start(params String[] frames)
         {
             String path = Path.GetTempFileName();
             File.WriteAllLines(path, frames);
             Environment.SetEnvironmentVariable("NDAVATAR_FRAMES", path);
-            _control.Initialize(finish => { });
+            Boolean? finished = null;
+            _control.Initialize(finish => finished = finish);
+            return finished;
         }
 
         // Each test ends with its helper gone, so that none reads the next test's messages.
@@ -51,10 +57,7 @@ namespace NDVirtualAvatarControl.Tests
         [Fact]
         public void InitializeStartsTheHelperAndReportsFinish()
         {
-            Start("a");
-            Boolean? finished = null;
-            _control.Initialize(finish => finished = finish);
-            Assert.True(finished);
+            Assert.True(Start("a"));
             Assert.True(WaitFor(() => Helpers() == _helpersAtStart + 1));
         }
 
