@@ -11,7 +11,7 @@ public class EnviromentalParameterUtil
 
 
     /// <summary>
-    /// Every native call below returns one of these codes, but the shown callers ignore them.
+    /// Every native call below returns one of these codes.
     /// </summary>
     public enum ErrorState
     {

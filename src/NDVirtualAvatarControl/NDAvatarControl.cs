@@ -44,17 +44,21 @@ namespace NDVirtualAvatarControl
                 AxisAvatarProject.StartInfo.FileName = nDAvatarExePath;
                 AxisAvatarProject.StartInfo.WindowStyle = ProcessWindowStyle.Hidden;
                 AxisAvatarProject.Start();
+                AxisAvatarProject.Dispose();
 
                 Debug.LogError("内存写入初始化");
 
                 // Starts as a client (false), reading data the helper process publishes under the
                 // same server name.
-                EnviromentalParameterUtil.Initialize(Const.ServerName, false);
+                EnviromentalParameterUtil.ErrorState state = EnviromentalParameterUtil.Initialize(Const.ServerName, false);
                 // The delegate is kept in a field so the garbage collector cannot collect it while
                 // native code still holds the callback pointer.
                 _msgHandler = MsgDelegateFun;
-                EnviromentalParameterUtil.RegMsgHandler(Const.ServerName, _msgHandler);
-                _isInit = true;
+                if (state == EnviromentalParameterUtil.ErrorState.OK)
+                {
+                    state = EnviromentalParameterUtil.RegMsgHandler(Const.ServerName, _msgHandler);
+                }
+                _isInit = state == EnviromentalParameterUtil.ErrorState.OK;
                 _enable = false;
             }
             finish(_isInit);
