@@ -78,8 +78,7 @@ namespace NDVirtualAvatarControl
 
                 // Sends "Quit" through the application channel and flushes it before closing the
                 // cache, since the connection cannot carry it after closing.
-                Int32 DataSize = 0;
-                DataSize = Encoding.UTF8.GetByteCount("Quit");
+                Int32 DataSize = Encoding.UTF8.GetByteCount("Quit");
                 EnviromentalParameterUtil.WriteData(Const.ServerName, Const.ApplicationData, Encoding.UTF8.GetBytes("Quit"), DataSize);
                 EnviromentalParameterUtil.UpdateData(Const.ServerName);
                 EnviromentalParameterUtil.CloseWRParameterCache(Const.ServerName);
@@ -92,14 +91,12 @@ namespace NDVirtualAvatarControl
         #region private function
         private void PlayNDAvatar()
         {
-            Int32 DataSize = 0;
-            DataSize = Encoding.UTF8.GetByteCount("1");
+            Int32 DataSize = Encoding.UTF8.GetByteCount("1");
             EnviromentalParameterUtil.WriteData(Const.ServerName, Const.SwitchWebCamera, Encoding.UTF8.GetBytes("1"), DataSize);
         }
         private void StopNDAvatar()
         {
-            Int32 DataSize = 0;
-            DataSize = Encoding.UTF8.GetByteCount("0");
+            Int32 DataSize = Encoding.UTF8.GetByteCount("0");
             EnviromentalParameterUtil.WriteData(Const.ServerName, Const.SwitchWebCamera, Encoding.UTF8.GetBytes("0"), DataSize);
         }
 
