@@ -110,7 +110,7 @@ namespace NDVirtualAvatarControl
             }
             // Placeholder returned only if no encoding is available; with UTF8 or Default it is
             // always replaced.
-            String szTempName = "nothing";
+            String szResult = "nothing";
 
             Encoding encoding;
             if (bUseUTF8)
@@ -120,9 +120,9 @@ namespace NDVirtualAvatarControl
 
             if (encoding != null)
             {
-                szTempName = encoding.GetString(btInput, 0, nTrueLen);
+                szResult = encoding.GetString(btInput, 0, nTrueLen);
             }
-            return szTempName;
+            return szResult;
         }
 
         private Boolean MsgDelegateFun(String strRoute, IntPtr pData, Int32 nSize)
@@ -147,7 +147,7 @@ namespace NDVirtualAvatarControl
         }
         #endregion
 
-        #region private memeber
+        #region private member
         private Boolean _isInit = false;
         private Boolean _enable = false;
         private EnviromentalParameterUtil.MsgDelegate _msgHandler = null;
